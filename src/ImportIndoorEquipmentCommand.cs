@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Bentley.DgnPlatformNET;
+using Bentley.DgnPlatformNET.DgnEC;
+using milavan.BIMDesign.UI;
+using milavan.BIMDesign.Core;
+using milavan.BIMDesign.Core.Struct;
+using KSJ.SDK.PlatformNET.ItemType;
+using Bentley.Interop.MicroStationDGN;
+using Bentley.ECObjects.Schema;
+using Bentley.ECObjects.Instance;
+using Bentley.GeometryNET;
+using Bentley.GeometryNET.Interop;
+using Bentley.GeometryNET.Interop.Extended;
+using Bentley.GeometryNET.Structs;
+using Bentley.GeometryNET.Structs.Plane;
+using Bentley.MstnPlatformNET;
+using Bentley.MstnPlatformNET.InteropServices;
+using KSJ.SDK.MstnNet.DgnEC;
+using Bentley.CifNET.GeometryModel;
+using Bentley.LinearReferencingNET;
+using Bentley.CifNET;
+using KSJ.SDK.MstnNet;
+using KSJ.SDK.CivilCorridor;
+using KSJ.SDK.Command;
+using milavan.BIMDesign.Model;
+using System.Windows.Forms;
+using milavan.BIMDesign.ItemType;
+using System.Diagnostics;
+
+namespace milavan.BIMDesign.XH
+{
+    /// <summary>
+    /// 导入室内设备模型
+    /// </summary>
+    /// milavan.BIMDesign.XH ImportIndoorEquipmentCommand
+    class ImportIndoorEquipmentCommand : KSJCommand.KSJGeometryCommand
+    {
+        const string COMMAND_STRING = "EBDXHCmd ImportIndoorEMs";
+
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        public ImportIndoorEquipmentCommand() : base("ImportIndoorEMs") { }
+
+        /// <summary>
+        /// 命令重新启动时操作
+        /// </summary>
+        protected override void OnBeforeRestartCommand() { }
+
+        /// <summary>
+        /// 命令输入
+        /// </summary>
+        protected override string KeyIn
+        {
+            get
+            {
+                return COMMAND_STRING;
+            }
+        }
+        public static string KeyInCommand
+        {
+            get
+            {
+                return COMMAND_STRING;
+            }
+        }
+
+        /// <summary>
+        /// 退出命令
+        /// </summary>
+        protected override void OnExit()
+        {
+
+        }
+
+        /// <summary>
+        /// 命令操作
+        /// </summary>
+        /// <param name="unparsedParams">命令参数</param>
+        protected override void ProcessInstallParams(string unparsedParams)
+        {
+            if (!string.IsNullOrEmpty(unparsedParams))
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// 下一状态操作
+        /// </summary>
+        protected override void MoveToNextState()
+        {
+        }
+
+        /// <summary>
+        /// 启动命令
+        /// </summary>
+        /// <returns>返回是否成功启动命令</returns>
+        protected override bool OnInstall()
+        {
+            SetPrerequisites(true);
+            PersistForState();
+            this.Exit();
+            return true;
+        }
+
+        /// <summary>
+        /// Places every cabinet model for the active rail point's signal file into its room cell,
+        /// then tags each new element with the cabinet number.
+        /// </summary>
+        private void PersistForState()
+        {
+            try
+            {
+                NavRailPointObject railPoint = ProjectManager.Instance.ActiveRailPoint;
+                // With no active rail point or no matching signal file, nothing is placed and no
+                // message is shown.
+                if (railPoint == null) return;
+                NavFileObject navFile = railPoint.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.电力信号);
+                if (navFile == null) return;
+
+                List<string> places = new List<string>();
+                List<SignalSectionIndoorModel> equips = new SignalSectionIndoorModel().GetCabinetModels(navFile.milavanCode);
+                if (equips.Count == 0) return;
+                #region 机柜
+                List<XHcellItemType> railCells = new List<XHcellItemType>();
+                // The room cells are snapshotted and detached first, so the cabinet tags attached
+                // later in this method are not mixed into this lookup list.
+                foreach (var item in KSJItemType.FindAllInstance<XHcellItemType>(Session.Instance.GetActiveDgnModel()))
+                {
+                    var railsystem = new XHcellItemType(item);
+                    railsystem.Detach();
+                    railCells.Add(railsystem);
+                }
+
+                // Collects each distinct cell code once, keeping first-seen order, so every room
+                // gets its own progress bar and placement pass.
+                List<string> hbcells = new List<string>();
+                foreach (var item in equips)
+                {
+                    if (!hbcells.Contains(item.CellCode))
+                        hbcells.Add(item.CellCode);
+                }
+                foreach (var roomName in hbcells)
+                {
+                    List<SignalSectionIndoorModel> placeModels = equips.FindAll(x => x.CellCode == roomName);
+                    if (placeModels.Count == 0) continue;
+                    Bentley.DgnPlatformNET.Elements.Element hbcell = null;
+                    // Only the first matching room cell is used when several share a code; a room
+                    // with no matching cell is skipped without a message.
+                    var place = railCells.Find(x => x.Code == placeModels[0].CellCode);
+                    double roomDirectionAngle = 0;
+                    if (place != null)
+                    {
+                        hbcell = place.ItemTypeElement;
+                        // The angle is stored as text, so a value that cannot be parsed throws and
+                        // aborts all remaining rooms through the outer catch.
+                        roomDirectionAngle = double.Parse(place.Angle);
+                    }
+                    if (hbcell != null)
+                    {
+                        KSJProgressBar.StartProgressBar("正在放置变电所室内机柜……", 0, placeModels.Count);
+                        int i = 0;
+                        DgnTextStyle cellNameTextId = KSJText.GetDgnTextStyleFromName("机柜名称");
+
+                        foreach (SignalSectionIndoorModel placeModel in placeModels)
+                        {
+                            i++;
+                            // Each cabinet's offsets are measured from the base point of the named
+                            // sub-cell inside the room, not from the room cell's own origin.
+                            DPoint3d cellBasePoint = MSUtil.GetBasePointOfCellByCellName(hbcell, placeModel.RoomNo);
+                            string filePath = EBDSystem.Instance.DgnlibTempaltePath + @"\" + placeModel.CabinetModel;
+                            string fileName = Path.GetFileName(filePath);
+                            filePath = Path.GetDirectoryName(filePath);
+                            // The cabinet model's folder is attached as a cell library so the file
+                            // name alone can be resolved in the next step.
+                            KSJCell.AttachLibrary(filePath);
+
+                            // Example: offsets (1.5, 2, 0) from a base point at (100, 50, 0) put
+                            // the cabinet at (101.5, 52, 0).
+                            DPoint3d model = new DPoint3d(placeModel.CabinetX + cellBasePoint.X, placeModel.CabinetY + cellBasePoint.Y, placeModel.CabinetZ + cellBasePoint.Z);
+                            // The cell is created at the origin with identity rotation and unit
+                            // scale; it is moved first and then rotated about its new position, so
+                            // the room angle turns it in place rather than swinging it around the
+                            // origin.
+                            var pEle = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, filePath);
+                        
+                            // A cabinet whose cell cannot be created is skipped, but the progress
+                            // count still advances.
+                            if (pEle != null)
+                            {
+                                MSUtil.Move(pEle, model);
+                                MSUtil.Rotate(pEle, MSUtil.Direction.Z, model, roomDirectionAngle);
+                                pEle.AddToModel();
+                                new XHcellItemType(pEle)
+                                {
+                                    Code = placeModel.CabinetNo,
+                                    Name = fileName
+                                }.Attach();
+                            }
+                            KSJProgressBar.UpdateProgressBar(i, "");
+                        }
+                        KSJProgressBar.EndProgressBar();
+                    }
+                }
+                #endregion
+
+                // The view is fitted once after all rooms are done.
+                KSJKeyIn.KeyIn("EBDCmd FitAllView");
+                // The list is never filled in this method, so no text file is written or opened
+                // here.
+                if (places.Count > 0)
+                {
+                    string path = GeneralUtil.ComApp.ActiveDesignFile.FullName;
+                    // The text file takes the drawing's path with its extension changed, so it is
+                    // overwritten on each run.
+                    path = System.IO.Path.ChangeExtension(path, "txt");
+                    FileStream fs = new FileStream(path, FileMode.Create);
+                    StreamWriter sw = new StreamWriter(fs, Encoding.Default);
+                    foreach (string temp in places)
+                    {
+                        sw.WriteLine(temp);
+                    }
+                    //清空缓冲区
+                    sw.Flush();
+                    //关闭流
+                    sw.Close();
+                    fs.Close();
+                    Process.Start(path);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                // Any failure stops the whole run, and cabinets already placed stay in the model.
+                MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", ex.Message, true);
+            }
+        }
+    }
+}
