@@ -1,11 +1,5 @@
 using System;
-using Bentley.MGDataNET;
 using Bentley.MstnPlatformNET;
-using Bentley.UI;
-using Bentley.Windowing;
-using Bentley.GeometryNET;
-using Bentley.GeometryNET.Interop;
-using Bentley.Interop.MicroStationDGN;
 namespace milavan.BIMDesign.XH
 {
     /// <summary>

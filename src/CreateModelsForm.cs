@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Bentley.ResourceManagement;
 using milavan.BIMDesign.Core;
-using milavan.BIMDesign.DB;
 using milavan.BIMDesign.Model;
 using milavan.BIMDesign.UI;
-using KSJ.SDK.Command.KSJCommand;
 
 namespace milavan.BIMDesign.XH
 {
@@ -47,10 +45,10 @@ namespace milavan.BIMDesign.XH
                 foreach (var item in mModelBases)
                 {
                    NavFileObject nav= rs.Find(arg => arg.milavanCode == item.milavanCode);
-                   // Created is set to true when no entry in the file list matches, so only files
+                   // Created is set to true when an entry in the file list matches, so only files
                    // not yet generated stay selectable. When the list is empty the flags keep
                    // their earlier values.
-                   item.Created = nav == null;
+                   item.Created = nav != null;
                 }
                 
             }          

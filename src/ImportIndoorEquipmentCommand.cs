@@ -3,28 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Bentley.DgnPlatformNET;
-using Bentley.DgnPlatformNET.DgnEC;
 using milavan.BIMDesign.UI;
 using milavan.BIMDesign.Core;
-using milavan.BIMDesign.Core.Struct;
 using KSJ.SDK.PlatformNET.ItemType;
-using Bentley.Interop.MicroStationDGN;
-using Bentley.ECObjects.Schema;
-using Bentley.ECObjects.Instance;
 using Bentley.GeometryNET;
-using Bentley.GeometryNET.Interop;
-using Bentley.GeometryNET.Interop.Extended;
-using Bentley.GeometryNET.Structs;
-using Bentley.GeometryNET.Structs.Plane;
 using Bentley.MstnPlatformNET;
-using Bentley.MstnPlatformNET.InteropServices;
-using KSJ.SDK.MstnNet.DgnEC;
-using Bentley.CifNET.GeometryModel;
-using Bentley.LinearReferencingNET;
-using Bentley.CifNET;
 using KSJ.SDK.MstnNet;
-using KSJ.SDK.CivilCorridor;
-using KSJ.SDK.Command;
+using KSJCommand = KSJ.SDK.Command.KSJCommand;
 using milavan.BIMDesign.Model;
 using System.Windows.Forms;
 using milavan.BIMDesign.ItemType;
@@ -188,8 +173,8 @@ namespace milavan.BIMDesign.XH
                             // origin.
                             var pEle = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, filePath);
                         
-                            // A cabinet whose cell cannot be created is skipped, but the progress
-                            // count still advances.
+                            // A cabinet whose cell cannot be created is skipped and listed in the
+                            // report, and the progress count still advances.
                             if (pEle != null)
                             {
                                 MSUtil.Move(pEle, model);
@@ -201,6 +186,10 @@ namespace milavan.BIMDesign.XH
                                     Name = fileName
                                 }.Attach();
                             }
+                            else
+                            {
+                                places.Add(string.Format("{0}号机柜在族库{1}无model名称{2}", placeModel.CabinetNo, filePath, fileName));
+                            }
                             KSJProgressBar.UpdateProgressBar(i, "");
                         }
                         KSJProgressBar.EndProgressBar();
@@ -210,8 +199,7 @@ namespace milavan.BIMDesign.XH
 
                 // The view is fitted once after all rooms are done.
                 KSJKeyIn.KeyIn("EBDCmd FitAllView");
-                // The list is never filled in this method, so no text file is written or opened
-                // here.
+                // Cabinets whose cell was missing are written to a text file, which is then opened.
                 if (places.Count > 0)
                 {
                     string path = GeneralUtil.ComApp.ActiveDesignFile.FullName;

@@ -2,29 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using milavan.BIMDesign.UI;
 using milavan.BIMDesign.Core;
-using milavan.BIMDesign.Model;
-using Bentley.DgnPlatformNET;
 using KSJ.SDK.MstnNet;
-using Bentley.Interop.MicroStationDGN;
-using Bentley.DgnPlatformNET.DgnEC;
 using Bentley.CifNET.LinearGeometry;
 using System.Windows.Forms;
-using KSJ.SDK.PlatformNET.GIS;
 using Bentley.GeometryNET;
-using Bentley.GeometryNET.Interop;
-using Bentley.GeometryNET.Interop.Extended;
-using Bentley.GeometryNET.Structs;
-using Bentley.GeometryNET.Structs.Plane;
 using Bentley.MstnPlatformNET;
-using Bentley.MstnPlatformNET.InteropServices;
-using Bentley.ECObjects.Schema;
-using Bentley.ECObjects.Instance;
-using KSJ.SDK.MstnNet.DgnEC;
 using Bentley.CifNET.GeometryModel;
-using Bentley.LinearReferencingNET;
-using Bentley.CifNET;
 using KSJ.SDK.CivilCorridor;
-using KSJ.SDK.Command;
+using KSJCommand = KSJ.SDK.Command.KSJCommand;
 
 namespace milavan.BIMDesign.XH
 {
@@ -135,6 +120,56 @@ namespace milavan.BIMDesign.XH
             to.Z *= -1;
             matrix = GeneralUtil.ComApp.Matrix3dFromRotationBetweenVectors(ref from, ref to);
             return matrix;
+        }
+
+        /// <summary>
+        /// 放置当前工点的站场信号设备（signal_station_equipment）：单元取自族库，按线路里程与偏移移到取点处，按切线方向旋转，
+        /// 加入模型并标记编号、单元名与角度。线路、线形或单元缺失的记录跳过。
+        /// </summary>
+        private void PersistForState()
+        {
+            try
+            {
+                NavRailPointObject railPoint = ProjectManager.Instance.ActiveRailPoint;
+                if (railPoint == null) return;
+                DB.rail_point point = new DB.rail_point();
+                point.GetModel(railPoint.milavanCode);
+                List<string> mainRouteCodes = (point.main_route_codes ?? "").Split(',').ToList();
+                System.Data.DataRowCollection rows = DB.DbHelperSQLite.Query("select * from signal_station_equipment where rail_point_code = @p0", railPoint.milavanCode).Tables[0].Rows;
+                KSJProgressBar.StartProgressBar("正在放置站场信号设备……", 0, rows.Count);
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    string routeCode = rows[i]["route_code"].ToString();
+                    string routeName = GetRoute(routeCode, false);
+                    LinearEntity2dInPlan road = routeName == null ? null : LinearEntityTools.GetLinearEntityFromName(routeName, Model) as LinearEntity2dInPlan;
+                    string fpath = EBDSystem.Instance.DgnlibTempaltePath + "\\" + rows[i]["equipment_model"];
+                    string fname = System.IO.Path.GetFileName(fpath);
+                    fpath = System.IO.Path.GetDirectoryName(fpath);
+                    KSJCell.AttachLibrary(fpath);
+                    var cell = KSJCell.CreateCellFromLib(fname, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, fpath);
+                    if (road != null && cell != null)
+                    {
+                        double dAngle = 0;
+                        DPoint3d pt = GetMovePoint(road, System.Convert.ToDouble(rows[i]["offset_distance"]), rows[i]["equipment_station"].ToString(), mainRouteCodes, routeCode, ref dAngle);
+                        MSUtil.Move(cell, pt);
+                        MSUtil.Rotate(cell, MSUtil.Direction.Z, pt, dAngle);
+                        cell.AddToModel();
+                        new ItemType.XHcellItemType(cell)
+                        {
+                            Code = rows[i]["equipment_no"].ToString(),
+                            Name = fname,
+                            Angle = dAngle.ToString()
+                        }.Attach();
+                    }
+                    KSJProgressBar.UpdateProgressBar(i + 1, fname);
+                }
+                KSJProgressBar.EndProgressBar();
+                KSJKeyIn.KeyIn("EBDCmd FitAllView");
+            }
+            catch (System.Exception ex)
+            {
+                MessageCenter.Instance.ShowErrorMessage("创建站场信号设备模型失败", ex.Message, true);
+            }
         }
 
         /// <summary>

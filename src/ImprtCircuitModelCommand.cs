@@ -5,17 +5,14 @@ using System.IO;
 using System.Windows.Forms;
 using Bentley.MstnPlatformNET;
 using Bentley.DgnPlatformNET;
-using Bentley.DgnPlatformNET.Elements;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.GeometryNET;
 using Bentley.CifNET.GeometryModel;
 using milavan.BIMDesign.UI;
 using milavan.BIMDesign.Core;
-using milavan.BIMDesign.Model;
 using milavan.BIMDesign.DB;
 using Bentley.CifNET.LinearGeometry;
 using KSJ.SDK.MstnNet;
-using KSJ.SDK.PlatformNET.ItemType;
 using milavan.BIMDesign.ItemType;
 using KSJ.SDK.Command.KSJCommand;
 using KSJ.SDK.CivilCorridor;
@@ -140,6 +137,56 @@ namespace milavan.BIMDesign.XH
             ret = GeneralUtil.ComApp.Matrix3dFromRotationBetweenVectors(ref point1, ref point2);
 
             return ret;
+        }
+
+        /// <summary>
+        /// 放置当前工点的信号电路（signal_circuit）：单元取自族库，按线路里程与偏移移到取点处，按切线方向旋转，
+        /// 加入模型并标记编号、单元名与角度。线路、线形或单元缺失的记录跳过。
+        /// </summary>
+        private void PersistForState()
+        {
+            try
+            {
+                NavRailPointObject railPoint = ProjectManager.Instance.ActiveRailPoint;
+                if (railPoint == null) return;
+                rail_point point = new rail_point();
+                point.GetModel(railPoint.milavanCode);
+                List<string> mainRouteCodes = (point.main_route_codes ?? "").Split(',').ToList();
+                System.Data.DataRowCollection rows = DbHelperSQLite.Query("select * from signal_circuit where rail_point_code = @p0", railPoint.milavanCode).Tables[0].Rows;
+                KSJProgressBar.StartProgressBar("正在放置信号电路……", 0, rows.Count);
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    string routeCode = rows[i]["route_code"].ToString();
+                    string routeName = GetRoute(routeCode, false);
+                    LinearEntity2dInPlan road = routeName == null ? null : LinearEntityTools.GetLinearEntityFromName(routeName, Model) as LinearEntity2dInPlan;
+                    string fpath = EBDSystem.Instance.DgnlibTempaltePath + "\\" + rows[i]["circuit_model"];
+                    string fname = Path.GetFileName(fpath);
+                    fpath = Path.GetDirectoryName(fpath);
+                    KSJCell.AttachLibrary(fpath);
+                    var cell = KSJCell.CreateCellFromLib(fname, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, fpath);
+                    if (road != null && cell != null)
+                    {
+                        double dAngle = 0;
+                        DPoint3d pt = GetMovePoint(road, Convert.ToDouble(rows[i]["offset_distance"]), rows[i]["circuit_station"].ToString(), mainRouteCodes, routeCode, ref dAngle);
+                        MSUtil.Move(cell, pt);
+                        MSUtil.Rotate(cell, MSUtil.Direction.Z, pt, dAngle);
+                        cell.AddToModel();
+                        new XHcellItemType(cell)
+                        {
+                            Code = rows[i]["circuit_no"].ToString(),
+                            Name = fname,
+                            Angle = dAngle.ToString()
+                        }.Attach();
+                    }
+                    KSJProgressBar.UpdateProgressBar(i + 1, fname);
+                }
+                KSJProgressBar.EndProgressBar();
+                KSJKeyIn.KeyIn("EBDCmd FitAllView");
+            }
+            catch (Exception ex)
+            {
+                MessageCenter.Instance.ShowErrorMessage("创建信号电路模型失败", ex.Message, true);
+            }
         }
 
         public void ClearCells()

@@ -1,11 +1,8 @@
 using Bentley.MstnPlatformNET;
 using milavan.BIMDesign.Core;
-using milavan.BIMDesign.DB;
-using milavan.BIMDesign.ItemType;
 using milavan.BIMDesign.Model;
 using milavan.BIMDesign.UI;
 using milavan.BIMDesign.XH.Command;
-using KSJ.SDK.PlatformNET.Enum;
 using System;
 using System.Windows.Forms;
 

@@ -5,19 +5,14 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using Bentley.CifNET.GeometryModel;
-using Bentley.CifNET.Model;
 using Bentley.MstnPlatformNET;
-using Bentley.DgnPlatformNET.Elements;
-using Bentley.Interop.MicroStationDGN;
 using Bentley.GeometryNET;
 using milavan.BIMDesign.UI;
 using milavan.BIMDesign.Core;
 using milavan.BIMDesign.Model;
 using milavan.BIMDesign.DB;
-using Bentley.CifNET.LinearGeometry;
 using KSJ.SDK.MstnNet;
 using milavan.BIMDesign.ItemType;
-using KSJ.SDK.PlatformNET.ItemType;
 using KSJ.SDK.Command.KSJCommand;
 using KSJ.SDK.CivilCorridor;
 using Element = Bentley.DgnPlatformNET.Elements.Element;
@@ -134,9 +129,8 @@ namespace milavan.BIMDesign.XH
                     if (dbModel == null) continue;
                     LinearEntity2dInPlan road = null;
                     road = LinearEntityTools.GetLinearEntityFromName(dbModel.route_name, Model) as LinearEntity2dInPlan;
-                    // An unresolved alignment ends the whole command here rather than skipping to
-                    // the next route.
-                    if (road == null) return;
+                    // An unresolved alignment skips to the next route.
+                    if (road == null) continue;
                   
                     List<section_eqiupment_model> r_models = models.FindAll(a =>
                      {
@@ -201,9 +195,8 @@ namespace milavan.BIMDesign.XH
                         Element eleEquipment = KSJCell.CreateCellFromLib(fname, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, fpath);
                         if (eleEquipment == null)
                         {
-                            // This message is stored in s but never added to roadNames, so it
-                            // never reaches the report file.
                             s = string.Format("{0}号区间设备在族库{1}无铁塔model名称{2}", mm, fpath, fname);
+                            roadNames.Add(s);
                         }
 
                         if (eleEquipment != null)
@@ -261,6 +254,7 @@ namespace milavan.BIMDesign.XH
                         if (element == null)
                         {
                             s = string.Format("{0}号区间设备在族库{1}无铁塔model名称{2}", mm, fpath, fname);
+                            roadNames.Add(s);
                         }
                         if (element != null)
                         {

@@ -1,20 +1,5 @@
 using System.Windows.Forms;
-using Bentley.MstnPlatformNET;
-using Bentley.DgnPlatformNET;
-using Bentley.DgnPlatformNET.Elements;
-using Bentley.Interop.MicroStationDGN;
-using Bentley.GeometryNET;
-using Bentley.CifNET.GeometryModel;
-using milavan.BIMDesign.UI;
-using milavan.BIMDesign.Core;
-using milavan.BIMDesign.Model;
-using milavan.BIMDesign.DB;
-using Bentley.CifNET.LinearGeometry;
-using KSJ.SDK.MstnNet;
-using KSJ.SDK.PlatformNET.ItemType;
-using milavan.BIMDesign.ItemType;
 using KSJ.SDK.Command.KSJCommand;
-using KSJ.SDK.CivilCorridor;
 
 namespace milavan.BIMDesign.XH
 {

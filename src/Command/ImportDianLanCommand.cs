@@ -5,7 +5,6 @@ using System.Linq;
 using milavan.BIMDesign.Core;
 using milavan.BIMDesign.UI;
 using KSJ.SDK.CivilCorridor;
-using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.CifNET.GeometryModel;
 using KSJ.SDK.MstnNet;
@@ -14,7 +13,6 @@ using milavan.BIMDesign.DB;
 using milavan.BIMDesign.ItemType;
 using Bentley.CifNET.LinearGeometry;
 using Bentley.GeometryNET;
-using Bentley.CifNET.GeometryModel.RoadwayDesigner;
 using Bentley.DgnPlatformNET.DgnEC;
 using Bentley.MstnPlatformNET;
 
@@ -471,6 +469,14 @@ namespace milavan.BIMDesign.XH.Command
                 return KSJApplication.CreateLineElement1(lps);
             }
             return null;
+        }
+
+        /// <summary>
+        /// 元素的原点
+        /// </summary>
+        private DPoint3d GetOri(Element element)
+        {
+            return element.Origin;
         }
 
         /// <summary>
