@@ -15,10 +15,7 @@ namespace KSJ.SDK.Command.KSJCommand
     {
         protected KSJGeometryCommand(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; private set; }
 
         /// <summary>
         /// 命令所用的模型（SetPrerequisites 要求模型时为激活模型）

@@ -8,4 +8,6 @@ sqlite3 xh.db < ../../db/schema.sql
 sqlite3 xh.db < rows.sql
 mkdir -p projects/RP01
 cp seed.dgn projects/RP01/XH01.dgn
-MONO_IOMAP=all xvfb-run -a mono ../../bin/MicroStation.exe ../../bin/milavan.BIMDesign.XH.dll projects/RP01/XH01.dgn "$@"
+# Under a display the dialogs of the key-ins can be used; without one they run on a virtual display.
+[ -n "${DISPLAY:-}" ] && x=() || x=(xvfb-run -a)
+MONO_IOMAP=all "${x[@]}" mono ../../bin/MicroStation.exe ../../bin/milavan.BIMDesign.XH.dll projects/RP01/XH01.dgn "$@"
