@@ -69,11 +69,16 @@ namespace milavan.BIMDesign.UI
         }
 
         /// <summary>
-        /// 该专业中文件名与 fileName 相同的文件记录，没有时为 null
+        /// 该专业中路径与 fileName 相同的文件记录（相对路径按当前目录，\ 读作目录分隔符），没有时为 null
         /// </summary>
         private NavFileObject FindFile(EBDEnum.CivilTypes civilType, string fileName)
         {
-            return GetNavFileObjectFromCivilType(civilType).Find(f => string.Equals(Path.GetFileName(f.FilePath), Path.GetFileName(fileName), System.StringComparison.OrdinalIgnoreCase));
+            return GetNavFileObjectFromCivilType(civilType).Find(f => string.Equals(FullPath(f.FilePath), FullPath(fileName), System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static string FullPath(string path)
+        {
+            return Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         public bool FileExist(EBDEnum.CivilTypes civilType, string fileName)

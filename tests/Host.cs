@@ -37,14 +37,17 @@ insert into nav_file values ('RP01', 1, 'XH01', 'p\RP01\XH01.dgn');";
     public static string Dir { get; private set; }
 
     /// <summary>
-    /// A new work point: the schema with the base rows and the test's rows, a design file with the given elements
+    /// A new work point in a new folder, made the current one, with the settings relative to it as shipped: the schema
+    /// with the base rows and the test's rows, a design file (the registered one by default) with the given elements
     /// (alignments L1 at y=5, turning by 45° at K1+000, and L2 at y=0 from K0+000, side track S3 at y=-5 from K0+100, a corridor on L2), libraries.
     /// </summary>
-    public static void Open(string rows, string elements = "", string fileName = "XH01.dgn", string models = null)
+    public static void Open(string rows, string elements = "", string fileName = "p/RP01/XH01.dgn", string models = null)
     {
         Assert.Equal(0, RunStatus);
         Dir = Path.Combine(Path.GetTempPath(), "xh-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(Dir, "lib"));
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, fileName)));
+        Environment.CurrentDirectory = Dir;
         File.WriteAllText(Path.Combine(Dir, "lib", "lib.dgnlib"), Library);
         File.WriteAllText(Path.Combine(Dir, "lib", "滚龙刺丝.dgnlib"), Library.Replace("'柜'", "'滚龙刺丝'"));
         var design = "<dgn><level name='变电所围墙'/><level name='变电所场地'/><textstyle name='机柜名称'/>" + (models ?? @"<model name='Default' is3d='true'>
@@ -56,10 +59,10 @@ insert into nav_file values ('RP01', 1, 'XH01', 'p\RP01\XH01.dgn');";
         File.WriteAllText(Path.Combine(Dir, "seed.dgn"), design);
         File.WriteAllText(Path.Combine(Dir, fileName), design);
         var system = EBDSystem.Instance;
-        system.DbPath = Path.Combine(Dir, "xh.db");
-        system.DgnlibTempaltePath = Path.Combine(Dir, "lib");
-        system.ProjectPath = Path.Combine(Dir, "p");
-        system.SeedFile = Path.Combine(Dir, "seed.dgn");
+        system.DbPath = "xh.db";
+        system.DgnlibTempaltePath = "lib";
+        system.ProjectPath = "p";
+        system.SeedFile = "seed.dgn";
         SqliteConnection.CreateFile(system.DbPath);
         var schema = Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location), "..", "db", "schema.sql");
         DbHelperSQLite.ExecuteSql(File.ReadAllText(schema) + BaseRows + rows);
@@ -123,9 +126,9 @@ insert into nav_file values ('RP01', 1, 'XH01', 'p\RP01\XH01.dgn');";
 
     public static void Near(double x, double y, double z, DPoint3d p)
     {
-        Assert.Equal(x, p.X, 6);
-        Assert.Equal(y, p.Y, 6);
-        Assert.Equal(z, p.Z, 6);
+        Assert.Equal(x, p.X, 1e-9);
+        Assert.Equal(y, p.Y, 1e-9);
+        Assert.Equal(z, p.Z, 1e-9);
     }
 
     public static double AngleDegrees(Element e)

@@ -64,18 +64,18 @@ public class JobTests
     [Fact]
     public void ImportcellModelPlacesTheStationWithItsFencedSite()
     {
-        Host.Open(@"insert into signal_cell values ('RP01', 'C01', '站1', 'R2', 'K0+200', 5, '20/15', 1, '', 9999, 0.5, 90);
+        Host.Open(@"insert into signal_cell values ('RP01', 'C01', '站1', 'R2', 'K0+200', 8.3, '20/15', 1, '', 9999, 0.5, 90);
 insert into signal_cell_set values ('C01', '1', 'lib.dgnlib\基础', 'lib.dgnlib\信号楼', 5, 4, 0), ('C01', '2', '', 'lib.dgnlib\柜', 9999, 0, 0);");
         Assert.Empty(Host.Keyin("EBDPSCmd ImportcellModel"));
-        // Offset 5 is pushed out by the site width 15: origin (200, -20), height 12 + 0.5; the part at (5, 4) turned by 90°.
+        // Offset 8.3 is pushed out by the site width 15: origin (200, -23.3), height 12 + 0.5; the part at (5, 4) turned by 90°.
         var building = Host.Tagged("C01");
         Assert.Equal("信号楼", building.Name);
-        Host.Near(196, -15, 12.5, building.Origin);
+        Host.Near(196, -18.3, 12.5, building.Origin);
         Assert.Equal(90, Host.AngleDegrees(building));
         Assert.Equal("1", Host.Tag(building, "Name"));
         Assert.Equal(Math.PI / 2, double.Parse(Host.Tag(building, "Angle")), 6);
         var pad = Host.Elements.Single(e => e.Name == "基础");
-        Host.Near(196, -15, 12.5, pad.Origin);
+        Host.Near(196, -18.3, 12.5, pad.Origin);
         Assert.Null(Host.Tag(pad, "Code"));
         Assert.DoesNotContain(Host.Elements, e => e.Name == "柜");
         Assert.Equal(4, Host.Elements.Count(e => e.Level == "变电所围墙"));

@@ -20,7 +20,8 @@ insert into signal_cell_set values ('C01', '1', '', 'lib.dgnlib\信号楼', 5, 4
         Assert.Equal(new[] { "当前工点为空" }, Host.Keyin("EBDPSCmd ImportcellModel"));
         Assert.Equal(new[] { "当前工点为空" }, Host.Keyin("EBDXHCmd CreateModelsFile"));
 
-        Host.Open(Station, fileName: "other.dgn");
+        // A file outside the work point's folder is not its signal file, though it shares the registered file's name.
+        Host.Open(Station, fileName: "other/xh01.DGN");
         Assert.Equal(new[] { "当前文件不是【信号】文件，请先打开【信号】文件再继续操作！！！" }, Host.Keyin("EBDPSCmd ImportcellModel"));
 
         Host.Open(Station, models: "<model name='Sheet' is3d='false'/>");

@@ -33,8 +33,12 @@ namespace KSJ.SDK.MstnNet
             return GetLibrary(libPath) != null;
         }
 
+        /// <summary>
+        /// 库路径按 Windows 写法给出：\ 读作目录分隔符
+        /// </summary>
         private static DgnFile GetLibrary(string libPath)
         {
+            libPath = libPath == null ? null : libPath.Replace('\\', Path.DirectorySeparatorChar);
             if (string.IsNullOrEmpty(libPath) || !File.Exists(libPath)) return null;
             var key = Path.GetFullPath(libPath) + "|" + File.GetLastWriteTimeUtc(libPath).Ticks;
             DgnFile library;
