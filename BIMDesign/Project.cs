@@ -73,7 +73,8 @@ namespace milavan.BIMDesign.UI
         /// </summary>
         private NavFileObject FindFile(EBDEnum.CivilTypes civilType, string fileName)
         {
-            return GetNavFileObjectFromCivilType(civilType).Find(f => string.Equals(FullPath(f.FilePath), FullPath(fileName), System.StringComparison.OrdinalIgnoreCase));
+            string fullPath = FullPath(fileName);
+            return GetNavFileObjectFromCivilType(civilType).Find(f => string.Equals(FullPath(f.FilePath), fullPath, System.StringComparison.OrdinalIgnoreCase));
         }
 
         private static string FullPath(string path)
