@@ -224,6 +224,7 @@ namespace milavan.BIMDesign.XH
             catch (Exception ex)
             {
                 // Any failure stops the whole run, and cabinets already placed stay in the model.
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", ex.Message, true);
             }
         }

@@ -168,6 +168,7 @@ namespace milavan.BIMDesign.XH
             }
             catch (System.Exception ex)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建站场信号设备模型失败", ex.Message, true);
             }
         }
@@ -191,11 +192,11 @@ namespace milavan.BIMDesign.XH
                 if (cx < 0)
                 {
                     LinearEntity2dInPlan lLine = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[0], false), base.Model) as LinearEntity2dInPlan;
-                    // The station is converted on the main line before the null check, so the
-                    // conversion runs even when the line lookup failed.
-                    dst = StationEquationTools.GetDistanceFromStationString(lLine, station);
+                    // The station is converted on the main line only when the line lookup
+                    // succeeded; otherwise the route's own line and distance are kept.
                     if (lLine != null)
                     {
+                        dst = StationEquationTools.GetDistanceFromStationString(lLine, station);
                         DPoint3d refP = AlignmentUtil.GetPointAtThreeDSpace(lLine, dst, 0);
                         LinearPoint pcpOnl = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(refP);
                         // The perpendicular offset between the two lines is subtracted, re-basing
@@ -208,9 +209,9 @@ namespace milavan.BIMDesign.XH
                 else
                 {
                     LinearEntity2dInPlan rLine = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[1], false), base.Model) as LinearEntity2dInPlan;
-                    dst = StationEquationTools.GetDistanceFromStationString(rLine, station);
                     if (rLine != null)
                     {
+                        dst = StationEquationTools.GetDistanceFromStationString(rLine, station);
                         DPoint3d refP = AlignmentUtil.GetPointAtThreeDSpace(rLine, dst, 0);
                         LinearPoint pcpOnR = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(refP);
                         cx -= pcpOnR.Offset;

@@ -185,6 +185,7 @@ namespace milavan.BIMDesign.XH
             }
             catch (Exception ex)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建信号电路模型失败", ex.Message, true);
             }
         }
@@ -256,9 +257,8 @@ namespace milavan.BIMDesign.XH
                     if (model.ModelName == "Default")
                     {
                         DgnDocumentMoniker docMoniker = DgnDocumentMoniker.CreatePortableMoniker(null, attachFilePath, GeneralUtil.ActiveFile.GetFileName(), null, dir, RelativePathPreference.ForceRelative);
-                        // The attachment always goes into the active model reference, not into the
-                        // model being visited by the loop.
-                        dgnAttachment = Session.Instance.GetActiveDgnModelRef().CreateDgnAttachment(docMoniker, "Default-3D");
+                        // The attachment goes into the model being visited by the loop.
+                        dgnAttachment = model.CreateDgnAttachment(docMoniker, "Default-3D");
 
                         if (dgnAttachment != null)
                         {
@@ -274,7 +274,7 @@ namespace milavan.BIMDesign.XH
                         if (attach == 1)
                         {
                             DgnDocumentMoniker docMoniker = DgnDocumentMoniker.CreatePortableMoniker(null, attachFilePath, GeneralUtil.ActiveFile.GetFileName(), null, dir, RelativePathPreference.ForceRelative);
-                            dgnAttachment = Session.Instance.GetActiveDgnModelRef().CreateDgnAttachment(docMoniker, "Default-3D");
+                            dgnAttachment = model.CreateDgnAttachment(docMoniker, "Default-3D");
 
                             if (dgnAttachment != null)
                             {
@@ -285,7 +285,7 @@ namespace milavan.BIMDesign.XH
                         else if (attach == 2)
                         {
                             DgnDocumentMoniker docMoniker = DgnDocumentMoniker.CreatePortableMoniker(null, attachFilePath, GeneralUtil.ActiveFile.GetFileName(), null, dir, RelativePathPreference.ForceRelative);
-                            dgnAttachment = Session.Instance.GetActiveDgnModelRef().CreateDgnAttachment(docMoniker, "Default");
+                            dgnAttachment = model.CreateDgnAttachment(docMoniker, "Default");
 
                             if (dgnAttachment != null)
                             {
@@ -328,9 +328,9 @@ namespace milavan.BIMDesign.XH
                 if(cx < 0)
                 {
                     LinearEntity2dInPlan r_road = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[0],false), Model) as LinearEntity2dInPlan;
-                    dist = StationEquationTools.GetDistanceFromStationString(r_road, station);
                     if (r_road != null)
                     {
+                        dist = StationEquationTools.GetDistanceFromStationString(r_road, station);
                         DPoint3d dpt = AlignmentUtil.GetPointAtThreeDSpace(r_road, dist, 0);
                         LinearPoint lp = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(dpt);
                         // Subtracting the side track's perpendicular offset from the main route
@@ -343,9 +343,9 @@ namespace milavan.BIMDesign.XH
                 else if (cx > 0)
                 {
                     LinearEntity2dInPlan r_road = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[1], false), Model) as LinearEntity2dInPlan;
-                    dist = StationEquationTools.GetDistanceFromStationString(r_road, station);
                     if (r_road != null)
                     {
+                        dist = StationEquationTools.GetDistanceFromStationString(r_road, station);
                         DPoint3d dpt = AlignmentUtil.GetPointAtThreeDSpace(r_road, dist, 0);
                         LinearPoint lp = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(dpt);
                         cx -= lp.Offset;
@@ -355,9 +355,9 @@ namespace milavan.BIMDesign.XH
                 else
                 {
                     LinearEntity2dInPlan r_road = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[0], false), Model) as LinearEntity2dInPlan;
-                    dist = StationEquationTools.GetDistanceFromStationString(r_road, station);
                     if (r_road != null)
                     {
+                        dist = StationEquationTools.GetDistanceFromStationString(r_road, station);
                         DPoint3d dpt = AlignmentUtil.GetPointAtThreeDSpace(r_road, dist, 0);
                         LinearPoint lp = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(dpt);
                         cx -= lp.Offset;

@@ -156,7 +156,7 @@ namespace milavan.BIMDesign.XH
                     if (model.ModelName == "Default")
                     {
                         var docMoniker = DgnDocumentMoniker.CreatePortableMoniker(null, attachFilePath, GeneralUtil.ActiveFile.GetFileName(), null, attachFileDir);
-                        attachment = Session.Instance.GetActiveDgnModelRef().CreateDgnAttachment(docMoniker, "Default-3D");
+                        attachment = model.CreateDgnAttachment(docMoniker, "Default-3D");
                         if (attachment != null)
                         {
                             attachment.SetLocateLock(true);
@@ -168,7 +168,7 @@ namespace milavan.BIMDesign.XH
                         if (attach == 1)//1关联
                         {
                             var docMoniker = DgnDocumentMoniker.CreatePortableMoniker(null, attachFilePath, GeneralUtil.ActiveFile.GetFileName(), null, attachFileDir);
-                            attachment = Session.Instance.GetActiveDgnModelRef().CreateDgnAttachment(docMoniker, "Default-3D");
+                            attachment = model.CreateDgnAttachment(docMoniker, "Default-3D");
                             if (attachment != null)
                             {
                                 attachment.SetLocateLock(true);
@@ -178,7 +178,7 @@ namespace milavan.BIMDesign.XH
                         else if (attach == 2)//2嵌套
                         {
                             var docMoniker = DgnDocumentMoniker.CreatePortableMoniker(null, attachFilePath, GeneralUtil.ActiveFile.GetFileName(), null, attachFileDir);
-                            attachment = Session.Instance.GetActiveDgnModelRef().CreateDgnAttachment(docMoniker, "Default");
+                            attachment = model.CreateDgnAttachment(docMoniker, "Default");
                             if (attachment != null)
                             {
                                 attachment.SetLocateLock(true);
@@ -415,6 +415,7 @@ namespace milavan.BIMDesign.XH
             }
             catch (Exception ex)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建信号所模型失败", ex.Message, true);
             }
         }

@@ -318,6 +318,7 @@ namespace milavan.BIMDesign.XH
             }
             catch (Exception e)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建信号区间设备模型失败", e.Message, true);
             }
         }

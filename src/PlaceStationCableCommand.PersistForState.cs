@@ -50,6 +50,7 @@ namespace milavan.BIMDesign.XH
             }
             catch (Exception ex)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建信号站内电缆模型失败", ex.Message, true);
             }
         }

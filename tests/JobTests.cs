@@ -121,6 +121,15 @@ insert into signal_cell_set values ('C01', '1', 'lib.dgnlib\基础', 'lib.dgnlib
         var side = Host.Tagged("D2");
         Host.Near(500, -3.5, 15, side.Origin);
         Assert.Equal("设备", Host.Tag(side, "Name"));
+
+        // Main routes without a record (R8) or an alignment (R9): the side track is measured from itself.
+        Host.Open(@"update rail_point set main_route_codes = 'R8,R9';
+insert into signal_circuit values ('RP01', 'D3', 'R3', 'K0+500', -1.5, 'lib.dgnlib\设备'), ('RP01', 'D4', 'R3', 'K0+600', 2, 'lib.dgnlib\设备'),
+('RP01', 'D5', 'R3', 'K0+700', 0, 'lib.dgnlib\设备');");
+        Assert.Empty(Host.Keyin("EBDPSCmd ImportCircuitModel"));
+        Host.Near(500, -3.5, 0, Host.Tagged("D3").Origin);
+        Host.Near(600, -7, 0, Host.Tagged("D4").Origin);
+        Host.Near(700, -5, 0, Host.Tagged("D5").Origin);
     }
 
     private static readonly double H = Math.Sqrt(0.5);
@@ -137,6 +146,13 @@ insert into signal_cell_set values ('C01', '1', 'lib.dgnlib\基础', 'lib.dgnlib
         Host.Near(1000 + 499 * H, 5 + 501 * H, 20, main.Origin);
         Assert.Equal(45, Host.AngleDegrees(main));
         Assert.Equal("设备", Host.Tag(main, "Name"));
+
+        // Main routes without a record (R8) or an alignment (R9): the side track is measured from itself.
+        Host.Open(@"update rail_point set main_route_codes = 'R8,R9';
+insert into signal_station_equipment values ('RP01', 'Z3', 'R3', 'K0+600', -2, 'lib.dgnlib\设备'), ('RP01', 'Z4', 'R3', 'K0+700', 2, 'lib.dgnlib\设备');");
+        Assert.Empty(Host.Keyin("EBDPSCmd ImportXHStationEquipmentModel"));
+        Host.Near(600, -3, 0, Host.Tagged("Z3").Origin);
+        Host.Near(700, -7, 0, Host.Tagged("Z4").Origin);
     }
 
     [Fact]
@@ -174,10 +190,10 @@ insert into signal_cell_set values ('C01', '1', 'lib.dgnlib\基础', 'lib.dgnlib
     [Fact]
     public void ImportDianLanDrawsRouteCablesAlongTheSignalFeatureLine()
     {
-        Host.Open("insert into signal_cable_section values ('L1', 'RP01', 'L2', 'B1', 'B2', 1), ('L2', 'RP01', '', 'B1', 'B2', 0);", Boxes);
+        Host.Open("insert into signal_cable_section values ('L1', 'RP01', 'L2', 'B1', 'B2', 1), ('L2', 'RP01', '', 'B1', 'B2', 0), ('L3', 'RP01', 'L2', 'B2', 'B1', 1);", Boxes);
         Assert.Empty(Host.Keyin("EBDXHCmd ImportDianLan"));
-        var cable = Host.Elements.Single(e => e.ElementType == MSElementType.LineString);
-        Assert.Equal("L1", Host.Tag(cable, "Code"));
+        Assert.Equal(new[] { "L1", "L3" }, Host.Elements.Where(e => e.ElementType == MSElementType.LineString).Select(e => Host.Tag(e, "Code")));
+        var cable = Host.Tagged("L1");
         Assert.Equal(4, cable.Points.Count);
         Host.Near(100, 3, 11, cable.Points[0]);
         Host.Near(100, 2, 11, cable.Points[1]);
@@ -185,5 +201,10 @@ insert into signal_cell_set values ('C01', '1', 'lib.dgnlib\基础', 'lib.dgnlib
         Host.Near(300, -3, 13, cable.Points[3]);
         Assert.Equal(2, cable.Weight);
         Assert.Equal(3, cable.Color);
+        // A start box further along the route than the end box: the cable runs back along the feature line.
+        var back = Host.Tagged("L3");
+        Assert.Equal(4, back.Points.Count);
+        Host.Near(300, 2, 13, back.Points[1]);
+        Host.Near(100, 2, 11, back.Points[2]);
     }
 }

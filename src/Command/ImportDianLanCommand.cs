@@ -400,9 +400,9 @@ namespace milavan.BIMDesign.XH.Command
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    Bentley.MstnPlatformNET.MessageCenter.Instance.ShowErrorMessage(string.Format("创建电缆{0}失败", dianl.DianLanCode), ex.Message, true);
                 }
             }
         }
@@ -445,6 +445,15 @@ namespace milavan.BIMDesign.XH.Command
             LinearPoint plend = plan.BaseGeometry.GetPointAtDistanceOffset(dianl.EndDis, 0);
             LinearPoint startpoint = line.BaseGeometry.ProjectPointOnPerpendicular(plstart.Coordinates);
             LinearPoint endpoint =line.BaseGeometry.ProjectPointOnPerpendicular(plend.Coordinates);
+            // A start box further along than the end box is trimmed from the nearer point, and the
+            // vertices are turned round below so the line still runs from the start box.
+            bool reversed = startpoint.DistanceAlong > endpoint.DistanceAlong;
+            if (reversed)
+            {
+                LinearPoint nearer = endpoint;
+                endpoint = startpoint;
+                startpoint = nearer;
+            }
 
             DPoint3d s = GetPointAtThreeDSpace(line, startpoint.DistanceAlong,0);
             DPoint3d e = GetPointAtThreeDSpace(line, endpoint.DistanceAlong,0);
@@ -462,6 +471,10 @@ namespace milavan.BIMDesign.XH.Command
             if (les != null)
             {
                 List<DPoint3d> lps = les.GetVertices().ToList();
+                if (reversed)
+                {
+                    lps.Reverse();
+                }
                 // The box origins are added as the first and last vertices, so the drawn line runs
                 // from the start box to the feature line, along it, and then to the end box.
                 lps.Insert(0, dianl.orgS);

@@ -105,11 +105,6 @@ namespace Bentley.MstnPlatformNET
             return activeModel;
         }
 
-        public DgnModelRef GetActiveDgnModelRef()
-        {
-            return activeModel;
-        }
-
         public void SetActiveDgnModel(DgnModel model)
         {
             activeModel = model;
