@@ -273,8 +273,8 @@ namespace milavan.BIMDesign.XH.Command
                 List<XHcellItemType> models = GetAllBoxs();
                 List<DianLan> dianls = GetDianL(data, models, boxs);//获取会沿着路基走的电缆信息
 
-                List<DianLan> Ltp = new List<DianLan>();
-                List<DianLan> Rtp = new List<DianLan>();
+                List<DianLan> leftCables = new List<DianLan>();
+                List<DianLan> rightCables = new List<DianLan>();
                 int index = 0;
                 // Cables are split by side so that all left-side cables are placed before all
                 // right-side cables.
@@ -282,22 +282,22 @@ namespace milavan.BIMDesign.XH.Command
                 {
                     if (item.L)
                     {
-                        Ltp.Add(item);
+                        leftCables.Add(item);
                     }
                     else
                     {
-                        Rtp.Add(item);
+                        rightCables.Add(item);
                     }
                 }
                 // The bar length is the total cable count. The index advances once per cable
                 // across both loops.
                 KSJProgressBar.StartProgressBar("正在创建道岔", 0, dianls.Count);
-                foreach (DianLan item in Ltp)
+                foreach (DianLan item in leftCables)
                 {
                     PlaceDianLan(item);
                     KSJProgressBar.UpdateProgressBar(index++, "");
                 }
-                foreach (DianLan item in Rtp)
+                foreach (DianLan item in rightCables)
                 {
                     PlaceDianLan(item);
                     KSJProgressBar.UpdateProgressBar(index++, "");
@@ -342,10 +342,10 @@ namespace milavan.BIMDesign.XH.Command
             }
             List<Corridor> corlist = GetAllCor();
 
-            LinearEntity3d r = null;
-            LinearEntity3d l = null;
-            string ls = "signal_l";
-            string lr = "signal_r";
+            LinearEntity3d left = null;
+            LinearEntity3d right = null;
+            string leftName = "signal_l";
+            string rightName = "signal_r";
             if (corlist != null)
             {
                 try
@@ -358,15 +358,15 @@ namespace milavan.BIMDesign.XH.Command
                         le = item.BaseRule.TrueBaseHorizontal;
                         if (plan.Name == le.Name)
                         {
-                            r = CorridorUtil.GetFeatureLineFromName(item, ls);
-                            l = CorridorUtil.GetFeatureLineFromName(item, lr);
+                            left = CorridorUtil.GetFeatureLineFromName(item, leftName);
+                            right = CorridorUtil.GetFeatureLineFromName(item, rightName);
                             // A cable is drawn only when the corridor has both signal feature
                             // lines. The side then selects which of the two lines is used.
-                            if (r != null && l != null)
+                            if (left != null && right != null)
                             {
-                                if (r != null && dianl.L)
+                                if (left != null && dianl.L)
                                 {
-                                    Element part = GetPart(plan, dianl, r);
+                                    Element part = GetPart(plan, dianl, left);
                                     if (part != null)
                                     {
                                         // The element gets weight 2 and color 3 before it is
@@ -381,17 +381,15 @@ namespace milavan.BIMDesign.XH.Command
                                         }
                                     }
                                 }
-                                if (l != null && !dianl.L)
+                                if (right != null && !dianl.L)
                                 {
-                                    Element part = GetPart(plan, dianl, l);
+                                    Element part = GetPart(plan, dianl, right);
                                     if (part != null)
                                     {
                                         KSJElementUtil.SetLineWeightColorStyle(part, 2, 3, -1);
                                         if (part != null)
                                         {
-                                            XHcellItemType es = new XHcellItemType(part) { Code = dianl.DianLanCode };
-
-                                            es.Attach();
+                                            new XHcellItemType(part) { Code = dianl.DianLanCode }.Attach();
                                             part.AddToModel();
                                         }
                                     }
@@ -417,7 +415,6 @@ namespace milavan.BIMDesign.XH.Command
             if (alignment.ParentActiveProfile == null)
             {
                 LineString3d linestring3d = alignment.GetStrokedGeometry(0.01);
-                List<DPoint3d> points = linestring3d.GetVertices().ToList();
                 z = linestring3d.ProfileDefinition.GetYAtX(distance);
             }
             else
