@@ -121,7 +121,7 @@ namespace milavan.BIMDesign.XH
                 if (models.Count == 0) return;
 
                 List<string> routeCodes = models.First().GetRouteCodes(ProjectManager.Instance.ActiveRailPointCode);
-                List<string> roadNames = new List<string>();
+                List<string> missingCells = new List<string>();
                 //放置设备模型
                 foreach (var routeCode in routeCodes)
                 {
@@ -153,7 +153,7 @@ namespace milavan.BIMDesign.XH
 
                     for(int i = 0; i< r_models.Count;i++)
                     {
-                        string mm = r_models[i].equipment_no;
+                        string equipmentNo = r_models[i].equipment_no;
                         string s = string.Empty;
 
                         section_eqiupment_model r_model = r_models[i];
@@ -180,8 +180,8 @@ namespace milavan.BIMDesign.XH
                             // empty name means the record has no base.
                             if(!string.IsNullOrEmpty(r_model.base_model))
                             {
-                                s = string.Format("{0}号区间设备在族库{1}无基础model名称{2}", mm, fpath, fbase);
-                                roadNames.Add(s);
+                                s = string.Format("{0}号区间设备在族库{1}无基础model名称{2}", equipmentNo, fpath, fbase);
+                                missingCells.Add(s);
                             }
                         }
 
@@ -195,43 +195,43 @@ namespace milavan.BIMDesign.XH
                         Element eleEquipment = KSJCell.CreateCellFromLib(fname, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, fpath);
                         if (eleEquipment == null)
                         {
-                            s = string.Format("{0}号区间设备在族库{1}无铁塔model名称{2}", mm, fpath, fname);
-                            roadNames.Add(s);
+                            s = string.Format("{0}号区间设备在族库{1}无铁塔model名称{2}", equipmentNo, fpath, fname);
+                            missingCells.Add(s);
                         }
 
                         if (eleEquipment != null)
                         {
-                            int sine = 0;//左右侧标志
-                            // sine is 1 only for a positive offset; zero and negative offsets both
+                            int side = 0;//左右侧标志
+                            // side is 1 only for a positive offset; zero and negative offsets both
                             // give 0 and add no extra rotation.
-                            if (r_model.equipment_offset_distance > 0) sine = 1;
-                            double r_dist = StationEquationTools.GetDistanceFromStationString(road, r_model.equipment_station); ;
+                            if (r_model.equipment_offset_distance > 0) side = 1;
+                            double r_dist = StationEquationTools.GetDistanceFromStationString(road, r_model.equipment_station);
                             r_models[i].Distance1 = r_dist;
                             double r_angle = 0;
                             double dAngle = AlignmentUtil.GetLinearPointAtThreeDSpace(road, r_dist, r_model.equipment_offset_distance, ref r_angle).TangentDirection;
                             DPoint3d pt = AlignmentUtil.GetPointAtThreeDSpace(road, r_dist, r_model.equipment_offset_distance);
-                            MSUtil.Move(eleEquipment, new DPoint3d(pt.X, pt.Y, pt.Z));
+                            MSUtil.Move(eleEquipment, pt);
 
                             if(eleBase!=null)
                             {
-                                MSUtil.Move(eleBase, new DPoint3d(pt.X, pt.Y, pt.Z));
+                                MSUtil.Move(eleBase, pt);
                                 if (r_model.equipment_orientation == 1)
                                 {
-                                    MSUtil.Rotate(eleBase, 2, pt, dAngle + (double)(sine * Math.PI * 0.5));
+                                    MSUtil.Rotate(eleBase, MSUtil.Direction.Z, pt, dAngle + side * Math.PI * 0.5);
                                 }
                                 else
                                 {
-                                    MSUtil.Rotate(eleBase, 2, pt, dAngle + (double)(sine * Math.PI * 0.5));
+                                    MSUtil.Rotate(eleBase, MSUtil.Direction.Z, pt, dAngle + side * Math.PI * 0.5);
                                 }
                             }
 
                             if (r_model.equipment_orientation == 1)
                             {
-                                MSUtil.Rotate(eleEquipment, 2, pt, dAngle + (double)(sine * Math.PI * 0.5));
+                                MSUtil.Rotate(eleEquipment, MSUtil.Direction.Z, pt, dAngle + side * Math.PI * 0.5);
                             }
                             else
                             {
-                                MSUtil.Rotate(eleEquipment, 2, pt, dAngle + (double)(sine * Math.PI * 0.5));
+                                MSUtil.Rotate(eleEquipment, MSUtil.Direction.Z, pt, dAngle + side * Math.PI * 0.5);
                             }
 
                             eleEquipment.AddToModel();
@@ -253,15 +253,15 @@ namespace milavan.BIMDesign.XH
 
                         if (element == null)
                         {
-                            s = string.Format("{0}号区间设备在族库{1}无铁塔model名称{2}", mm, fpath, fname);
-                            roadNames.Add(s);
+                            s = string.Format("{0}号区间设备在族库{1}无铁塔model名称{2}", equipmentNo, fpath, fname);
+                            missingCells.Add(s);
                         }
                         if (element != null)
                         {
                             // Unlike the equipment, the box uses ±1, so a left-side box turns by
                             // -π/2 and a right-side one by +π/2. A zero offset counts as the right
                             // side.
-                            int sine = (r_model.box_offset_distance < 0 ? -1 : 1);//左右侧标志
+                            int side = (r_model.box_offset_distance < 0 ? -1 : 1);//左右侧标志
                             double r_dist = StationEquationTools.GetDistanceFromStationString(road, r_model.equipment_station);
                             // The box sits box_equipment_distance further along the alignment than
                             // the equipment station. Distance1 is overwritten after the sort, so
@@ -279,11 +279,11 @@ namespace milavan.BIMDesign.XH
                             {
                                 // Orientation 1 adds π/2 and any other value adds 3π/2, so the two
                                 // choices face opposite ways.
-                                MSUtil.Rotate(element, 2, pt, dAngle + (double)(sine * Math.PI * 0.5) + Math.PI * 0.5);
+                                MSUtil.Rotate(element, MSUtil.Direction.Z, pt, dAngle + side * Math.PI * 0.5 + Math.PI * 0.5);
                             }
                             else
                             {
-                                MSUtil.Rotate(element, 2, pt, dAngle + (double)(sine * Math.PI * 0.5) + Math.PI * 1.5);
+                                MSUtil.Rotate(element, MSUtil.Direction.Z, pt, dAngle + side * Math.PI * 0.5 + Math.PI * 1.5);
                             }
                             element.AddToModel();
 
@@ -297,7 +297,7 @@ namespace milavan.BIMDesign.XH
                     KSJKeyIn.KeyIn("EBDCmd FitAllView");
                   }
 
-                if(roadNames.Count>0)
+                if(missingCells.Count>0)
                 {
                     string fpath = GeneralUtil.ComApp.ActiveDesignFile.FullName;
                     fpath = Path.ChangeExtension(fpath, "txt");
@@ -305,7 +305,7 @@ namespace milavan.BIMDesign.XH
                     // then opened with its default program.
                     FileStream flow = new FileStream(fpath, FileMode.Create);
                     StreamWriter writer = new StreamWriter(flow, System.Text.Encoding.Default);
-                    foreach (string s in roadNames)
+                    foreach (string s in missingCells)
                     {
                         writer.WriteLine(s);
                     }
