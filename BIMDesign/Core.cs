@@ -162,13 +162,3 @@ namespace milavan.BIMDesign.Core
         }
     }
 }
-
-namespace milavan.BIMDesign.Core.Tools
-{
-    /// <summary>
-    /// 计时
-    /// </summary>
-    public class DateTimeHelper
-    {
-    }
-}

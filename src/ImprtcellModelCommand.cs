@@ -137,7 +137,6 @@ namespace milavan.BIMDesign.XH
         {
             if (!System.IO.File.Exists(attachFilePath)) return false;
             DgnAttachment attachment = null;
-            var mf = GeneralUtil.ComApp.ActiveDesignFile.Models;
             var attachFileDir = System.IO.Path.GetDirectoryName(attachFilePath);
             var models = new List<DgnModel>();
             foreach (ModelIndex item in GeneralUtil.ActiveFile.GetModelIndexCollection())
@@ -241,7 +240,6 @@ namespace milavan.BIMDesign.XH
         {
             try
             {
-                var dt = new Core.Tools.DateTimeHelper();
                 var alignRailPointObject = ProjectManager.Instance.ActiveRailPoint;
                 if (alignRailPointObject == null) return;
                 var obj = alignRailPointObject.GetNavFileObjectFromActiveDgnFile(Core.EBDEnum.CivilTypes.XhSignalCloss);
@@ -427,7 +425,7 @@ namespace milavan.BIMDesign.XH
         /// </summary>
         private List<Element> PlaceSite(double dL, double dW, int nDoorSide, string doorType, bool bTower = false)
         {
-            double heigth = 3;
+            double height = 3;
             var newElements = new List<Element>();
             var sideElements = new List<Element>();
             var points = new List<DPoint3d>();
@@ -467,7 +465,7 @@ namespace milavan.BIMDesign.XH
                 }
                 //um的设置为0.24
                 var fence_L = 0.24;
-                var doorLine = KSJApplication.CreateLineElement2(DPoint3d.Zero, new DPoint3d(0, 0, heigth));
+                var doorLine = KSJApplication.CreateLineElement2(DPoint3d.Zero, new DPoint3d(0, 0, height));
                 for (int i = 0; i < points.Count - 1; i++)
                 {
                     var ptStart = points[i];
@@ -480,7 +478,7 @@ namespace milavan.BIMDesign.XH
                     {
                         //生成围墙门
 
-                        Element newElededlement = null;
+                        Element doorElement = null;
                         if (string.IsNullOrEmpty(doorType))
                         {
                             // The default gate is a box 3 long (±1.5 along the side) and 0.44
@@ -490,12 +488,12 @@ namespace milavan.BIMDesign.XH
                             var pt2 = DPoint3d.Add(vertice, vec, 1.5, vec2, -fence_L * 0.5 - 0.1);
                             var pt3 = DPoint3d.Add(vertice, -vec, 1.5, vec2, fence_L * 0.5 + 0.1);
                             var pt4 = DPoint3d.Add(vertice, -vec, 1.5, vec2, -fence_L * 0.5 - 0.1);
-                            newElededlement =
+                            doorElement =
                                KSJApplication.SweepProfileAlongPath3(
                                    KSJApplication.CreateShapeElement1(new List<DPoint3d>() { pt1, pt2, pt4, pt3, pt1 }), doorLine);
-                            if (newElededlement != null)
+                            if (doorElement != null)
                             {
-                                newElements.Add(newElededlement);
+                                newElements.Add(doorElement);
                             }
                         }
                         else
@@ -504,16 +502,16 @@ namespace milavan.BIMDesign.XH
                             var doorSearchString = System.IO.Path.GetFileName(doorPath);
                             doorPath = System.IO.Path.GetDirectoryName(doorPath);
                             KSJCell.AttachLibrary(doorPath);
-                            newElededlement = KSJCell.CreateCellFromLib(doorSearchString, DPoint3d.Zero, DMatrix3d.Identity,
+                            doorElement = KSJCell.CreateCellFromLib(doorSearchString, DPoint3d.Zero, DMatrix3d.Identity,
                                 new DPoint3d(1, 1, 1),
                                 true, doorPath);
-                            if (newElededlement != null)
+                            if (doorElement != null)
                             {
                                 //计算旋转
                                 var angle = DVector3d.AngleXYBetween(DVector3d.UnitX, vec).Radians;
-                                newElededlement.Rotate(RotationAxis.Z, DPoint3d.Zero, angle);
-                                newElededlement.Move(vertice);
-                                newElements.Add(newElededlement);
+                                doorElement.Rotate(RotationAxis.Z, DPoint3d.Zero, angle);
+                                doorElement.Move(vertice);
+                                newElements.Add(doorElement);
                             }
                         }
                         // The wall on the gate side is split at ±1.5 from the gate centre, leaving
@@ -523,7 +521,6 @@ namespace milavan.BIMDesign.XH
                         var pEnd = DPoint3d.Add(vertice, vec, -1.5);
                         var pSide = new List<DPoint3d>() { ptStart, pStart, pEnd, ptEnd };
                         var sEles = new List<Element>();
-                        var atvalue = 0.0;
                         // Stepping by 2 over four points visits only indexes 0 and 2. Index 0 is
                         // the segment leaving the side start, and index 2 (Count − 2) is the
                         // segment reaching the side end.
@@ -579,14 +576,11 @@ namespace milavan.BIMDesign.XH
                                     if (newCell != null)
                                     {
                                         newCell.Rotate(RotationAxis.Z, DPoint3d.Zero, angle);
-                                        var pos = DPoint3d.Add(pi1, vec, -d, DVector3d.UnitZ, heigth);
+                                        var pos = DPoint3d.Add(pi1, vec, -d, DVector3d.UnitZ, height);
                                         newCell.Move(pos);
                                         sideElements.Add(newCell);
                                     }
                                 }
-                                // atvalue only accumulates the wall volume and is not read
-                                // afterwards.
-                                atvalue += newElement.CalcElementVolume();
                             }
                         }
 
@@ -633,7 +627,7 @@ namespace milavan.BIMDesign.XH
                                 if (newCell != null)
                                 {
                                     newCell.Rotate(RotationAxis.Z, DPoint3d.Zero, angle);
-                                    var pos = DPoint3d.Add(ptStart, vec, -d, DVector3d.UnitZ, heigth);
+                                    var pos = DPoint3d.Add(ptStart, vec, -d, DVector3d.UnitZ, height);
                                     newCell.Move(pos);
                                     sideElements.Add(newCell);
                                 }
@@ -648,7 +642,7 @@ namespace milavan.BIMDesign.XH
                 if (points.Count > 3)
                 {
                     //生产场地
-                    var area_L = Math.Sqrt(5 * 5 + 0.24 * 0.5 * 0.24 * 0.5);
+                    var area_L = Math.Sqrt(5 * 5 + fence_L * 0.5 * fence_L * 0.5);
                     // d1 runs from corner 2 towards corner 0 and d2 from corner 3 towards corner
                     // 1. Adding them at corners 0 and 1, and subtracting them at corners 2 and 3,
                     // always moves a corner away from the rectangle.

@@ -183,7 +183,6 @@ namespace Bentley.Interop.MicroStationDGN
     public class DesignFile
     {
         public string FullName { get; internal set; }
-        public List<string> Models { get; internal set; }
     }
 
     public class Application
@@ -193,7 +192,7 @@ namespace Bentley.Interop.MicroStationDGN
             get
             {
                 var file = Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnFile();
-                return new DesignFile { FullName = file.GetFileName(), Models = file.Models.Select(m => m.ModelName).ToList() };
+                return new DesignFile { FullName = file.GetFileName() };
             }
         }
 

@@ -101,7 +101,7 @@ namespace KSJ.SDK.MstnNet
     }
 
     /// <summary>
-    /// 元素的移动、旋转、体积与 ItemType 实例
+    /// 元素的移动、旋转与 ItemType 实例
     /// </summary>
     public static class KSJElementExtension
     {
@@ -118,25 +118,6 @@ namespace KSJ.SDK.MstnNet
         public static void Rotate(this Element element, RotationAxis axis, DPoint3d centre, double radians)
         {
             element.ApplyTransform(DMatrix3d.Rotation((int)axis, radians), centre, new DVector3d());
-        }
-
-        /// <summary>
-        /// 扫掠实体的体积：截面面积 × 路径长度
-        /// </summary>
-        public static double CalcElementVolume(this Element element)
-        {
-            if (element.ElementType != MSElementType.Solid) return 0;
-            var p = element.Children[0].Points;
-            var n = new DVector3d();
-            for (int i = 0; i + 1 < p.Count; i++)
-            {
-                DVector3d a = p[i] - p[0], b = p[i + 1] - p[0];
-                n = n + new DVector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-            }
-            var path = element.Children[1].Points;
-            double length = 0;
-            for (int i = 0; i + 1 < path.Count; i++) length += path[i].Distance(path[i + 1]);
-            return n.Magnitude / 2 * length;
         }
 
         public static List<IDgnECInstance> GetECInstanceFromElement(this Element element)
