@@ -107,7 +107,7 @@ namespace milavan.BIMDesign.XH
                 NavFileObject navFile = railPoint.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.电力信号);
                 if (navFile == null) return;
 
-                List<string> places = new List<string>();
+                List<string> missingCabinets = new List<string>();
                 List<SignalSectionIndoorModel> equips = new SignalSectionIndoorModel().GetCabinetModels(navFile.milavanCode);
                 if (equips.Count == 0) return;
                 #region 机柜
@@ -116,47 +116,46 @@ namespace milavan.BIMDesign.XH
                 // later in this method are not mixed into this lookup list.
                 foreach (var item in KSJItemType.FindAllInstance<XHcellItemType>(Session.Instance.GetActiveDgnModel()))
                 {
-                    var railsystem = new XHcellItemType(item);
-                    railsystem.Detach();
-                    railCells.Add(railsystem);
+                    var railCell = new XHcellItemType(item);
+                    railCell.Detach();
+                    railCells.Add(railCell);
                 }
 
                 // Collects each distinct cell code once, keeping first-seen order, so every room
                 // gets its own progress bar and placement pass.
-                List<string> hbcells = new List<string>();
+                List<string> cellCodes = new List<string>();
                 foreach (var item in equips)
                 {
-                    if (!hbcells.Contains(item.CellCode))
-                        hbcells.Add(item.CellCode);
+                    if (!cellCodes.Contains(item.CellCode))
+                        cellCodes.Add(item.CellCode);
                 }
-                foreach (var roomName in hbcells)
+                foreach (var cellCode in cellCodes)
                 {
-                    List<SignalSectionIndoorModel> placeModels = equips.FindAll(x => x.CellCode == roomName);
+                    List<SignalSectionIndoorModel> placeModels = equips.FindAll(x => x.CellCode == cellCode);
                     if (placeModels.Count == 0) continue;
-                    Bentley.DgnPlatformNET.Elements.Element hbcell = null;
+                    Bentley.DgnPlatformNET.Elements.Element roomCell = null;
                     // Only the first matching room cell is used when several share a code; a room
                     // with no matching cell is skipped without a message.
                     var place = railCells.Find(x => x.Code == placeModels[0].CellCode);
                     double roomDirectionAngle = 0;
                     if (place != null)
                     {
-                        hbcell = place.ItemTypeElement;
+                        roomCell = place.ItemTypeElement;
                         // The angle is stored as text, so a value that cannot be parsed throws and
                         // aborts all remaining rooms through the outer catch.
                         roomDirectionAngle = double.Parse(place.Angle);
                     }
-                    if (hbcell != null)
+                    if (roomCell != null)
                     {
                         KSJProgressBar.StartProgressBar("正在放置变电所室内机柜……", 0, placeModels.Count);
                         int i = 0;
-                        DgnTextStyle cellNameTextId = KSJText.GetDgnTextStyleFromName("机柜名称");
 
                         foreach (SignalSectionIndoorModel placeModel in placeModels)
                         {
                             i++;
                             // Each cabinet's offsets are measured from the base point of the named
                             // sub-cell inside the room, not from the room cell's own origin.
-                            DPoint3d cellBasePoint = MSUtil.GetBasePointOfCellByCellName(hbcell, placeModel.RoomNo);
+                            DPoint3d cellBasePoint = MSUtil.GetBasePointOfCellByCellName(roomCell, placeModel.RoomNo);
                             string filePath = EBDSystem.Instance.DgnlibTempaltePath + @"\" + placeModel.CabinetModel;
                             string fileName = Path.GetFileName(filePath);
                             filePath = Path.GetDirectoryName(filePath);
@@ -166,7 +165,7 @@ namespace milavan.BIMDesign.XH
 
                             // Example: offsets (1.5, 2, 0) from a base point at (100, 50, 0) put
                             // the cabinet at (101.5, 52, 0).
-                            DPoint3d model = new DPoint3d(placeModel.CabinetX + cellBasePoint.X, placeModel.CabinetY + cellBasePoint.Y, placeModel.CabinetZ + cellBasePoint.Z);
+                            DPoint3d position = new DPoint3d(placeModel.CabinetX + cellBasePoint.X, placeModel.CabinetY + cellBasePoint.Y, placeModel.CabinetZ + cellBasePoint.Z);
                             // The cell is created at the origin with identity rotation and unit
                             // scale; it is moved first and then rotated about its new position, so
                             // the room angle turns it in place rather than swinging it around the
@@ -177,8 +176,8 @@ namespace milavan.BIMDesign.XH
                             // report, and the progress count still advances.
                             if (pEle != null)
                             {
-                                MSUtil.Move(pEle, model);
-                                MSUtil.Rotate(pEle, MSUtil.Direction.Z, model, roomDirectionAngle);
+                                MSUtil.Move(pEle, position);
+                                MSUtil.Rotate(pEle, MSUtil.Direction.Z, position, roomDirectionAngle);
                                 pEle.AddToModel();
                                 new XHcellItemType(pEle)
                                 {
@@ -188,7 +187,7 @@ namespace milavan.BIMDesign.XH
                             }
                             else
                             {
-                                places.Add(string.Format("{0}号机柜在族库{1}无model名称{2}", placeModel.CabinetNo, filePath, fileName));
+                                missingCabinets.Add(string.Format("{0}号机柜在族库{1}无model名称{2}", placeModel.CabinetNo, filePath, fileName));
                             }
                             KSJProgressBar.UpdateProgressBar(i, "");
                         }
@@ -200,7 +199,7 @@ namespace milavan.BIMDesign.XH
                 // The view is fitted once after all rooms are done.
                 KSJKeyIn.KeyIn("EBDCmd FitAllView");
                 // Cabinets whose cell was missing are written to a text file, which is then opened.
-                if (places.Count > 0)
+                if (missingCabinets.Count > 0)
                 {
                     string path = GeneralUtil.ComApp.ActiveDesignFile.FullName;
                     // The text file takes the drawing's path with its extension changed, so it is
@@ -208,7 +207,7 @@ namespace milavan.BIMDesign.XH
                     path = System.IO.Path.ChangeExtension(path, "txt");
                     FileStream fs = new FileStream(path, FileMode.Create);
                     StreamWriter sw = new StreamWriter(fs, Encoding.Default);
-                    foreach (string temp in places)
+                    foreach (string temp in missingCabinets)
                     {
                         sw.WriteLine(temp);
                     }

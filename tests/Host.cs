@@ -50,7 +50,7 @@ insert into nav_file values ('RP01', 1, 'XH01', 'p\RP01\XH01.dgn');";
         Environment.CurrentDirectory = Dir;
         File.WriteAllText(Path.Combine(Dir, "lib", "lib.dgnlib"), Library);
         File.WriteAllText(Path.Combine(Dir, "lib", "滚龙刺丝.dgnlib"), Library.Replace("'柜'", "'滚龙刺丝'"));
-        var design = "<dgn><level name='变电所围墙'/><level name='变电所场地'/><textstyle name='机柜名称'/>" + (models ?? @"<model name='Default' is3d='true'>
+        var design = "<dgn><level name='变电所围墙'/><level name='变电所场地'/>" + (models ?? @"<model name='Default' is3d='true'>
 <alignment name='L1' start='K0+000' plan='0,5 1000,5 2000,1005' profile='0,10 1000,20'/>
 <alignment name='L2' start='K0+000' plan='0,0 1000,0' profile='0,10 1000,20'/>
 <alignment name='S3' start='K0+100' plan='100,-5 900,-5'/>

@@ -43,11 +43,6 @@ namespace Bentley.DgnPlatformNET
         public string Name { get; internal set; }
     }
 
-    public class DgnTextStyle
-    {
-        public string Name { get; internal set; }
-    }
-
     public class ModelIndex
     {
         public int Id { get; internal set; }
@@ -111,7 +106,7 @@ namespace Bentley.DgnPlatformNET
     }
 
     /// <summary>
-    /// 设计文件（本替身的 XML 格式）：层、文字样式、模型
+    /// 设计文件（本替身的 XML 格式）：层、模型
     /// </summary>
     public class DgnFile
     {
@@ -155,11 +150,6 @@ namespace Bentley.DgnPlatformNET
         public LevelHandle GetLevelByName(string name)
         {
             return document.Root.Elements("level").Any(l => (string)l.Attribute("name") == name) ? new LevelHandle { Name = name } : null;
-        }
-
-        public DgnTextStyle GetTextStyleByName(string name)
-        {
-            return document.Root.Elements("textstyle").Any(l => (string)l.Attribute("name") == name) ? new DgnTextStyle { Name = name } : null;
         }
 
         public ModelIndexCollection GetModelIndexCollection()

@@ -7,7 +7,6 @@ using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.DgnEC;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.GeometryNET;
-using Bentley.MstnPlatformNET;
 
 namespace KSJ.SDK.MstnNet
 {
@@ -138,14 +137,6 @@ namespace KSJ.SDK.MstnNet
             element.Weight = weight;
             element.Color = color;
             element.Style = style;
-        }
-    }
-
-    public static class KSJText
-    {
-        public static DgnTextStyle GetDgnTextStyleFromName(string name)
-        {
-            return Session.Instance.GetActiveDgnFile().GetTextStyleByName(name);
         }
     }
 }
