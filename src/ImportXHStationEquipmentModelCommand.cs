@@ -176,18 +176,18 @@ namespace milavan.BIMDesign.XH
         /// <summary>
         /// 获取要放置实体的点
         /// </summary>
-        private DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distace = 0)
+        private DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distance = 0)
         {
             // Finds where to place an item relative to an alignment, and returns the tangent
             // direction there through dAngle.
             DPoint3d result = DPoint3d.Zero;
-            string lineName = mainRouteCodes.Find(x => x == routeCode);
+            string mainRouteCode = mainRouteCodes.Find(x => x == routeCode);
             double dst = StationEquationTools.GetDistanceFromStationString(linearEntity2DInPlan, station);
             var line = linearEntity2DInPlan;
             // A route that is not in the main-route list is measured from a main line instead: the
             // first main line for a negative (left) offset, the second for a right one. This
             // assumes the list has at least two entries.
-            if (string.IsNullOrEmpty(lineName))
+            if (string.IsNullOrEmpty(mainRouteCode))
             {
                 if (cx < 0)
                 {
@@ -222,7 +222,7 @@ namespace milavan.BIMDesign.XH
             }
 
             // The optional extra distance shifts the point further along whichever line is used.
-            dst += distace;
+            dst += distance;
             double angleRad = 0;
             LinearPoint lp = AlignmentUtil.GetLinearPointAtThreeDSpace(line, dst, cx, ref angleRad);
             dAngle = lp.TangentDirection;

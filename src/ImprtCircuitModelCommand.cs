@@ -309,10 +309,8 @@ namespace milavan.BIMDesign.XH
         /// there back through dAngle. A route that is not among the main routes is measured from a
         /// main route instead.
         /// </summary>
-        private DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distace = 0.0)
+        private DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distance = 0.0)
         {
-            DPoint3d pt = DPoint3d.Zero;
-
             // Find returns null when there is no match, so this test tells side tracks from the
             // main routes.
             string r_mainRouteCode = mainRouteCodes.Find(x => x == routeCode);
@@ -368,7 +366,7 @@ namespace milavan.BIMDesign.XH
 
             // The extra distance is added after the alignment is chosen, so it runs along
             // whichever alignment is used in the end.
-            dist += distace;
+            dist += distance;
             double _dAngle= 0.0;
             LinearPoint _pt = AlignmentUtil.GetLinearPointAtThreeDSpace(r_linearEntity2DInPlan, dist,cx, ref _dAngle);
             dAngle = _pt.TangentDirection;
